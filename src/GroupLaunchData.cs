@@ -1,0 +1,69 @@
+using Meldator;
+using Meldator.Core.RuntimeGlobals;
+using Photon.Pun;
+using System;
+using UnityEngine;
+
+namespace Meldator.GroupLaunchParty
+{
+    public class GroupLaunchData : MonoBehaviour,
+        IDataLifecycle
+    {
+        public bool forceGroupIdNumeric = default;
+        [HeaderAttribute("References")]
+        public PhotonView photonView;
+        public PhotonObservableProxy observableProxy;
+        public Transform triggerTransform;
+        [Header("Settings")]
+        [Tooltip("Time in seconds before the session is reset")]
+        public int recruitmentTime = 120;
+        public int kickListMaxSize = 8;
+        public float joinConfirmHoldTime = 2f;
+        public Action<int, int, int> onSelectModuleRPC = null;
+        public Action<int, int, int, int, string, int, bool> onStartGroupLaunchRPC = null;
+        public Action<int> onCancelGroupLaunchRPC = null;
+        public Action<int, int> onGroupLaunchJoinRequestRPC = null;
+        public Action<int, bool> onGroupLaunchRemovePlayerRPC = null;
+
+        [PunRPC]
+        public void SelectLevelRPC(int levelId, int slotIndex, int playerActorNumber)
+        {
+            onSelectModuleRPC?.Invoke(levelId, slotIndex, playerActorNumber);
+        }
+
+        [PunRPC]
+        public void MeldatorStartGroupLaunchRPC(int player1, int player2, int player3, int player4, string groupId, int moduleIndex, bool publicGame)
+        {
+            onStartGroupLaunchRPC?.Invoke(player1, player2, player3, player4, groupId, moduleIndex, publicGame);
+        }
+
+        [PunRPC]
+        public void MeldatorCancelGroupLaunchRPC(int moduleIndex)
+        {
+            onCancelGroupLaunchRPC?.Invoke(moduleIndex);
+        }
+
+        [PunRPC]
+        public void MeldatorGroupLaunchJoinRequest(int playerActorNumber, int slotIndex)
+        {
+            onGroupLaunchJoinRequestRPC?.Invoke(playerActorNumber, slotIndex);
+        }
+
+        [PunRPC]
+        public void MeldatorGroupLaunchRemovePlayerRPC(int playerIndex, bool includeInKickList)
+        {
+            onGroupLaunchRemovePlayerRPC?.Invoke(playerIndex, includeInKickList);
+        }
+
+        public void Clear()
+        {
+            observableProxy.Stop();
+            photonView.ObservedComponents.Clear();
+            onSelectModuleRPC = null;
+            onStartGroupLaunchRPC = null;
+            onCancelGroupLaunchRPC = null;
+            onGroupLaunchJoinRequestRPC = null;
+            onGroupLaunchRemovePlayerRPC = null;
+        }
+    }
+}
