@@ -1,4 +1,5 @@
 using Meldator.Core;
+using Meldator.Core.RuntimeGlobals.RGXR;
 using InspectorToolkit;
 using Photon.Pun;
 using UnityEngine;
@@ -60,7 +61,7 @@ namespace Meldator.GroupLaunchParty
 
             public bool IsValid => playerActorNumber != NO_PLAYER;
             public bool isLocalPlayer;
-            public TELDEREX_Device joinIntentDevice;
+            public RGXR_Device joinIntentDevice;
 
             public float joinConfirmTime;
 
@@ -217,7 +218,7 @@ namespace Meldator.GroupLaunchParty
         /// <summary>
         /// Used locally only to check if any device has the requirements to interact with the UI
         /// </summary>
-        public void AddPlayerJoinIntent(int slotIndex, int playerActorNumber, TELDEREX_Device device)
+        public void AddPlayerJoinIntent(int slotIndex, int playerActorNumber, RGXR_Device device)
         {
             if (!DoesPartyExist || slotIndex < 0 || slotIndex >= partyMaxSize)
             {
@@ -261,7 +262,7 @@ namespace Meldator.GroupLaunchParty
         /// <summary>
         /// Used locally only to check if any device has the requirements to interact with the UI
         /// </summary>
-        public void RemovePlayerJoinIntent(int slotIndex, int playerActorNumber, TELDEREX_Device device)
+        public void RemovePlayerJoinIntent(int slotIndex, int playerActorNumber, RGXR_Device device)
         {
             // Unlike adding an intent, removing one does not require a party to exist.
             if (slotIndex < 0 || slotIndex >= partyMaxSize)

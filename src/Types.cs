@@ -1,4 +1,5 @@
 using Meldator.Core;
+using Meldator.Core.RuntimeGlobals.RGXR;
 using UnityEngine;
 
 namespace Meldator.GroupLaunchParty
@@ -45,8 +46,8 @@ namespace Meldator.GroupLaunchParty
         void Tick();
         void TrySelectingGameLevel(int levelId, int slotIndex);
         void CancelGroupLaunch();
-        void StartJoining(int slotIndex, int ownerActorNumber, TELDEREX_Device device);
-        void StopJoining(int slotIndex, int ownerActorNumber, TELDEREX_Device device);
+        void StartJoining(int slotIndex, int ownerActorNumber, RGXR_Device device);
+        void StopJoining(int slotIndex, int ownerActorNumber, RGXR_Device device);
         void SetSelectedGameTitle(string localizedString);
         void AddDebugging(string creatorId, DebugMenu debugMenu);
 
