@@ -28,7 +28,7 @@ namespace Meldator.GroupLaunchParty
         /// Every member has an empty default body, so a UI only overrides the callbacks it uses.
         /// </summary>
         public void ResetUI() { }
-        public void UpdateTimer(float timeLeftInMS) { }
+        public void UpdateTimer(float secondsLeft) { }
         public void SetSelectedGameTitle(string uiTitle) { }
         public void ShowLocalPlayerKickedFeedback() { }
         public void OnNewGroupLaunchState(GroupLaunch.GroupLaunchState state, bool isPartyLeader) { }

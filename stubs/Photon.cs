@@ -230,7 +230,7 @@ namespace Photon.Pun
                 MethodInfo method = component.GetType().GetMethod(methodName);
                 if (method != null && method.GetCustomAttribute<PunRPC>() != null)
                 {
-                    method.Invoke(component, parameters);
+                    method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, parameters, null);
                 }
             }
         }
