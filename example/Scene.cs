@@ -20,7 +20,7 @@ namespace Meldator.GroupLaunchParty.Example
         public GroupLaunchTable table;
 
         /// <summary>
-        /// The scene's GameObject, with the settings a test may change before Start.
+        /// Builds the scene; the host sends it Start, Update and OnDestroy.
         /// </summary>
         public Scene()
         {
