@@ -49,10 +49,14 @@ namespace Meldator.GroupLaunchParty.Example
             return new GameObject().AddComponent<Text>();
         }
 
+        public string Slots()
+        {
+            return string.Join(" | ", System.Array.ConvertAll(ui.slotTexts, slotText => slotText.text));
+        }
+
         public string Describe()
         {
-            string slots = string.Join(" | ", System.Array.ConvertAll(ui.slotTexts, slotText => slotText.text));
-            return $"title: {ui.titleText.text}\nstate: {ui.stateText.text}\ntimer: {ui.timerText.text}\ngame: {ui.publicGameText.text}\nslots: {slots}\nkicked: {ui.kickedText.text}";
+            return $"title: {ui.titleText.text}\nstate: {ui.stateText.text}\ntimer: {ui.timerText.text}\ngame: {ui.publicGameText.text}\nslots: {Slots()}\nkicked: {ui.kickedText.text}";
         }
     }
 }

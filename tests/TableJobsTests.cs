@@ -42,7 +42,7 @@ namespace Meldator.GroupLaunchParty.Tests
 
         private IGroupLaunch Launch => scene.table.Launch;
 
-        private string Slots => string.Join(" | ", scene.ui.slotTexts.Select(slotText => slotText.text));
+        private string Slots => scene.Slots();
 
         private void Update()
         {
@@ -59,9 +59,8 @@ namespace Meldator.GroupLaunchParty.Tests
             scene.debugMenu.items.Single(item => item.label == label).onPressed();
         }
 
-        private void HoldUntilJoined(int slotIndex, RGXR_Device device)
+        private void UpdateAfterTheHold()
         {
-            Launch.StartJoining(slotIndex, local, device);
             Thread.Sleep((int)(HOLD_SECONDS * 3000));
             Update();
         }
@@ -117,11 +116,11 @@ namespace Meldator.GroupLaunchParty.Tests
             PressDebugButton("Add Fake Player as Party Leader");
             Launch.StartJoining(1, local, RGXR_Device.LeftHand);
             Launch.StopJoining(1, local, RGXR_Device.LeftHand);
-            Thread.Sleep((int)(HOLD_SECONDS * 3000));
-            Update();
+            UpdateAfterTheHold();
             Assert.Equal("WaitingForMorePlayers", scene.ui.stateText.text);
 
-            HoldUntilJoined(1, RGXR_Device.RightHand);
+            Launch.StartJoining(1, local, RGXR_Device.RightHand);
+            UpdateAfterTheHold();
 
             Assert.Equal("Fake Player 1 (leader) | Local | empty | empty", Slots);
             Assert.Equal("ReadyToLaunch", scene.ui.stateText.text);
@@ -271,7 +270,7 @@ namespace Meldator.GroupLaunchParty.Tests
             reader.gameObject.SendMessage("Update");
 
             Assert.Equal("ReadyToLaunch (you lead)", reader.ui.stateText.text);
-            Assert.Equal("Local (leader) | Bob | empty | empty", string.Join(" | ", reader.ui.slotTexts.Select(slotText => slotText.text)));
+            Assert.Equal("Local (leader) | Bob | empty | empty", reader.Slots());
             Assert.Equal("Public", reader.ui.publicGameText.text);
             Assert.Equal("120s left", reader.ui.timerText.text);
             Assert.Contains("State WaitingForGameLevelSelection -> ReadyToLaunch", log.ToString());
@@ -313,8 +312,7 @@ namespace Meldator.GroupLaunchParty.Tests
             Assert.Equal("Fake Player 2 (leader) | empty | Local | empty", Slots);
             scene.ui.OnRemoveButton(2);
             PressDebugButton("Start join process");
-            Thread.Sleep((int)(HOLD_SECONDS * 3000));
-            Update();
+            UpdateAfterTheHold();
             Assert.Equal("Fake Player 2 (leader) | Local | empty | empty", Slots);
         }
 
