@@ -76,7 +76,8 @@ namespace Meldator.GroupLaunchParty.Tests
             party.AddPlayerJoinIntent(2, third, RGXR_Device.LeftHand);
             Assert.False(party.DoesPlayerHaveActiveJoinIntent(third));
 
-            party.RemovePlayerJoinIntents(local);
+            party.RemovePlayerJoinIntent(1, local, RGXR_Device.LeftHand);
+            Assert.False(party.DoesPlayerHaveActiveJoinIntent(local));
             blockManager.SetLocalPlayerBlockedByPlayer(other, true);
             party.AddPlayerJoinIntent(1, local, RGXR_Device.LeftHand);
             Assert.False(party.DoesPlayerHaveActiveJoinIntent(local));
