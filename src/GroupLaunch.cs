@@ -52,7 +52,7 @@ namespace Meldator.GroupLaunchParty
 
         public IGroupLaunch Start()
         {
-            data.onSelectModuleRPC = OnSelectGameLevelRPC;
+            data.onSelectLevelRPC = OnSelectGameLevelRPC;
             data.onStartGroupLaunchRPC = OnStartGroupLaunchRPC;
             data.onCancelGroupLaunchRPC = OnCancelGroupLaunchRPC;
             data.onGroupLaunchJoinRequestRPC = OnJoinRequestRPC;
@@ -245,9 +245,9 @@ namespace Meldator.GroupLaunchParty
             data.photonView.RPC("MeldatorCancelGroupLaunchRPC", RpcTarget.MasterClient, selectedGameLevelId);
         }
 
-        public void RemovePlayer(int playerIndex, bool includeInKickList)
+        public void RemovePlayer(int slotIndex, bool includeInKickList)
         {
-            data.photonView.RPC("MeldatorGroupLaunchRemovePlayerRPC", RpcTarget.MasterClient, playerIndex, includeInKickList);
+            data.photonView.RPC("MeldatorGroupLaunchRemovePlayerRPC", RpcTarget.MasterClient, slotIndex, includeInKickList);
         }
 
         public GroupLaunchState GetState()
@@ -373,7 +373,7 @@ namespace Meldator.GroupLaunchParty
                 selectedGameLevelId = (int)stream.ReceiveNext();
                 publicGame = (bool)stream.ReceiveNext();
 
-                party.ReadNetworkData(stream, out bool partyChanged, out bool hostChanged);
+                party.ReadNetworkData(stream, out bool partyChanged, out bool partyActive);
 
                 if (oldGameLevelId != selectedGameLevelId)
                 {
@@ -388,7 +388,7 @@ namespace Meldator.GroupLaunchParty
 
                 if (partyChanged || hasStateChanged)
                 {
-                    if (hostChanged)
+                    if (partyActive)
                     {
                         listener.OnGroupLaunchHostSet();
                         groupLaunchUI.UpdatePublicGameOption(publicGame, party.IsPartyLeaderLocalPlayer);
@@ -397,7 +397,7 @@ namespace Meldator.GroupLaunchParty
                     party.RefreshPartyState();
                 }
 
-                if (state.IsGameLevelSelected() && !hostChanged)
+                if (state.IsGameLevelSelected() && !partyActive)
                 {
                     CancelSelectedLevel();
                 }
@@ -452,11 +452,11 @@ namespace Meldator.GroupLaunchParty
             data.photonView.RPC("MeldatorGroupLaunchJoinRequest", RpcTarget.MasterClient, playerActorNumber, slotIndex);
         }
 
-        void IGroupLaunchPartyListener.OnLocalPlayerStartJoinIntent(RGXR_Device isLeft)
+        void IGroupLaunchPartyListener.OnLocalPlayerStartJoinIntent(RGXR_Device device)
         {
         }
 
-        void IGroupLaunchPartyListener.OnLocalPlayerCancelJoinIntent(RGXR_Device isLeftHand)
+        void IGroupLaunchPartyListener.OnLocalPlayerCancelJoinIntent(RGXR_Device device)
         {
         }
 
@@ -470,9 +470,9 @@ namespace Meldator.GroupLaunchParty
         #endregion
 
         #region IGroupLaunchUIEvents Implementation
-        void IGroupLaunchUIEvents.AddLocalPlayer(int playerIndex)
+        void IGroupLaunchUIEvents.AddLocalPlayer(int slotIndex)
         {
-            data.photonView.RPC("MeldatorGroupLaunchJoinRequest", RpcTarget.MasterClient, playerManager.LocalPlayerActorNumber, playerIndex);
+            data.photonView.RPC("MeldatorGroupLaunchJoinRequest", RpcTarget.MasterClient, playerManager.LocalPlayerActorNumber, slotIndex);
         }
 
         void IGroupLaunchUIEvents.TogglePublicGameOption()

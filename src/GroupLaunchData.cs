@@ -19,7 +19,7 @@ namespace Meldator.GroupLaunchParty
         public int recruitmentTime = 120;
         public int kickListMaxSize = 8;
         public float joinConfirmHoldTime = 2f;
-        public Action<int, int, int> onSelectModuleRPC = null;
+        public Action<int, int, int> onSelectLevelRPC = null;
         public Action<int, int, int, int, string, int, bool> onStartGroupLaunchRPC = null;
         public Action<int> onCancelGroupLaunchRPC = null;
         public Action<int, int> onGroupLaunchJoinRequestRPC = null;
@@ -28,19 +28,19 @@ namespace Meldator.GroupLaunchParty
         [PunRPC]
         public void SelectLevelRPC(int levelId, int slotIndex, int playerActorNumber)
         {
-            onSelectModuleRPC?.Invoke(levelId, slotIndex, playerActorNumber);
+            onSelectLevelRPC?.Invoke(levelId, slotIndex, playerActorNumber);
         }
 
         [PunRPC]
-        public void MeldatorStartGroupLaunchRPC(int player1, int player2, int player3, int player4, string groupId, int moduleIndex, bool publicGame)
+        public void MeldatorStartGroupLaunchRPC(int player1, int player2, int player3, int player4, string groupId, int levelId, bool publicGame)
         {
-            onStartGroupLaunchRPC?.Invoke(player1, player2, player3, player4, groupId, moduleIndex, publicGame);
+            onStartGroupLaunchRPC?.Invoke(player1, player2, player3, player4, groupId, levelId, publicGame);
         }
 
         [PunRPC]
-        public void MeldatorCancelGroupLaunchRPC(int moduleIndex)
+        public void MeldatorCancelGroupLaunchRPC(int levelId)
         {
-            onCancelGroupLaunchRPC?.Invoke(moduleIndex);
+            onCancelGroupLaunchRPC?.Invoke(levelId);
         }
 
         [PunRPC]
@@ -50,16 +50,16 @@ namespace Meldator.GroupLaunchParty
         }
 
         [PunRPC]
-        public void MeldatorGroupLaunchRemovePlayerRPC(int playerIndex, bool includeInKickList)
+        public void MeldatorGroupLaunchRemovePlayerRPC(int slotIndex, bool includeInKickList)
         {
-            onGroupLaunchRemovePlayerRPC?.Invoke(playerIndex, includeInKickList);
+            onGroupLaunchRemovePlayerRPC?.Invoke(slotIndex, includeInKickList);
         }
 
         public void Clear()
         {
             observableProxy.Stop();
             photonView.ObservedComponents.Clear();
-            onSelectModuleRPC = null;
+            onSelectLevelRPC = null;
             onStartGroupLaunchRPC = null;
             onCancelGroupLaunchRPC = null;
             onGroupLaunchJoinRequestRPC = null;

@@ -54,10 +54,10 @@ namespace Meldator.GroupLaunchParty
             }
         }
 
-        public void OnPartySlotChanged(int slotIndex, bool isSlotEmpty, int playerActorNumber, string getPlayerName, int partyLeaderActorNumber, int localPlayerActorNumber, bool isLocalPlayerInParty)
+        public void OnPartySlotChanged(int slotIndex, bool isSlotEmpty, int playerActorNumber, string playerName, int partyLeaderActorNumber, int localPlayerActorNumber, bool isLocalPlayerInParty)
         {
             string leaderMark = playerActorNumber == partyLeaderActorNumber ? " (leader)" : "";
-            slotTexts[slotIndex].text = isSlotEmpty ? "empty" : getPlayerName + leaderMark;
+            slotTexts[slotIndex].text = isSlotEmpty ? "empty" : playerName + leaderMark;
         }
 
         public void UpdatePublicGameOption(bool publicGame, bool isPartyLeader)

@@ -36,7 +36,7 @@ namespace Meldator.GroupLaunchParty
         /// The UI takes a resolved player name and the local actor number. The party listener's
         /// version gets neither.
         /// </summary>
-        public void OnPartySlotChanged(int slotIndex, bool isSlotEmpty, int playerActorNumber, string getPlayerName, int partyLeaderActorNumber, int localPlayerActorNumber, bool isLocalPlayerInParty) { }
+        public void OnPartySlotChanged(int slotIndex, bool isSlotEmpty, int playerActorNumber, string playerName, int partyLeaderActorNumber, int localPlayerActorNumber, bool isLocalPlayerInParty) { }
         public void OnPartyStateUpdated(bool isLocalPlayerInParty, bool isLocalPlayerPartyLeader) { }
         public void UpdatePublicGameOption(bool publicGame, bool isPartyLeader) { }
     }
@@ -58,6 +58,6 @@ namespace Meldator.GroupLaunchParty
     {
         void OnGroupLaunchCanceled(Transform cameraTransform);
         void OnGroupLaunchLevelSelected(Transform transform);
-        void OnGroupLaunchPlayerAddedToParty(Vector3 transform);
+        void OnGroupLaunchPlayerAddedToParty(Vector3 position);
     }
 }

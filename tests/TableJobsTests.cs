@@ -78,7 +78,7 @@ namespace Meldator.GroupLaunchParty.Tests
         [Fact]
         public void Start_WiresTheModuleAndShowsTheFirstState()
         {
-            Assert.NotNull(scene.data.onSelectModuleRPC);
+            Assert.NotNull(scene.data.onSelectLevelRPC);
             Assert.NotNull(scene.data.onStartGroupLaunchRPC);
             Assert.NotNull(scene.data.onCancelGroupLaunchRPC);
             Assert.NotNull(scene.data.onGroupLaunchJoinRequestRPC);
@@ -324,7 +324,7 @@ namespace Meldator.GroupLaunchParty.Tests
 
             scene.gameObject.SendMessage("OnDestroy");
 
-            Assert.Null(scene.data.onSelectModuleRPC);
+            Assert.Null(scene.data.onSelectLevelRPC);
             Assert.Null(scene.data.onGroupLaunchJoinRequestRPC);
             Assert.Empty(scene.photonView.ObservedComponents);
             PhotonStream stream = new PhotonStream(true);
