@@ -20,10 +20,10 @@ namespace Meldator.GroupLaunchParty
         /// </summary>
         const int PARTY_SIZE_UPPER_LIMIT = 4;
         #region Variables
-        List<IGroupLaunchPartyListener> groupLaunchPartyListener = new();
+        List<IGroupLaunchPartyListener> groupLaunchPartyListeners = new();
         IPlayerManager playerManager;
-        IBlockManager playerBlockedByPlayer;
-        int partyMaxSize = 4;
+        IBlockManager blockManager;
+        int partyMaxSize = PARTY_SIZE_UPPER_LIMIT;
         float joinConfirmHoldTime;
         int maxKickListSize;
 
@@ -69,10 +69,10 @@ namespace Meldator.GroupLaunchParty
         }
 
         #endregion Variables
-        public GroupLaunchParty(IPlayerManager playerManager, IBlockManager playerBlockedByPlayer, float joinConfirmHoldTime, int maxKickListSize)
+        public GroupLaunchParty(IPlayerManager playerManager, IBlockManager blockManager, float joinConfirmHoldTime, int maxKickListSize)
         {
             this.playerManager = playerManager;
-            this.playerBlockedByPlayer = playerBlockedByPlayer;
+            this.blockManager = blockManager;
             this.maxKickListSize = maxKickListSize;
             this.joinConfirmHoldTime = joinConfirmHoldTime;
             // The four entries match PARTY_SIZE_UPPER_LIMIT, and partyMaxSize should not go above
@@ -96,7 +96,7 @@ namespace Meldator.GroupLaunchParty
         {
             float currentTime = Time.realtimeSinceStartup;
 
-            // Checking joint confirmation for all slots
+            // Checking join confirmation for all slots
             for (int slotIndex = 0, joinIntentsLength = playerJoinIntents.Length; slotIndex < joinIntentsLength; slotIndex++)
             {
                 var playerJoinIntent = playerJoinIntents[slotIndex];
@@ -105,7 +105,7 @@ namespace Meldator.GroupLaunchParty
                     // Progress is reported every tick and carries the absolute finish time, not a
                     // fraction. Listeners work out how much time is left from
                     // Time.realtimeSinceStartup.
-                    groupLaunchPartyListener.ForEach(x => x.OnPlayerJoinRequestProgressUpdated(playerJoinIntent.joinConfirmTime, slotIndex));
+                    groupLaunchPartyListeners.ForEach(x => x.OnPlayerJoinRequestProgressUpdated(playerJoinIntent.joinConfirmTime, slotIndex));
 
                     // The slot is cleared before the ready event fires, so a handler that adds the
                     // player does not see the stale intent. Only local intents ever reach this
@@ -113,7 +113,7 @@ namespace Meldator.GroupLaunchParty
                     if (playerJoinIntent.joinConfirmTime <= currentTime)
                     {
                         playerJoinIntents[slotIndex] = PlayerJoinIntent.INVALID;
-                        groupLaunchPartyListener.ForEach(x => x.OnPlayerJoinRequestReady(playerJoinIntent.playerActorNumber, slotIndex));
+                        groupLaunchPartyListeners.ForEach(x => x.OnPlayerJoinRequestReady(playerJoinIntent.playerActorNumber, slotIndex));
                     }
                 }
             }
@@ -211,7 +211,7 @@ namespace Meldator.GroupLaunchParty
             for (int i = 0, length = playerJoinIntents.Length; i < length; i++)
             {
                 RemoveSlotJoinIntent(i);
-                groupLaunchPartyListener.ForEach(x => x.OnDisplayJoinVisuals(false, i));
+                groupLaunchPartyListeners.ForEach(x => x.OnDisplayJoinVisuals(false, i));
             }
         }
 
@@ -235,7 +235,7 @@ namespace Meldator.GroupLaunchParty
 
             // This blocked check is about the local player, whichever actor is asking, so it only
             // means something when the intent is local.
-            bool blocked = playerBlockedByPlayer.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber));
+            bool blocked = blockManager.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber));
 
             // A player may hold at most one intent, which also stops them from holding one while
             // already seated or while on the kick list.
@@ -253,8 +253,8 @@ namespace Meldator.GroupLaunchParty
 
                 if (localPlayer)
                 {
-                    groupLaunchPartyListener.ForEach(x => x.OnLocalPlayerStartJoinIntent(device));
-                    groupLaunchPartyListener.ForEach(x => x.OnDisplayJoinVisuals(true, slotIndex));
+                    groupLaunchPartyListeners.ForEach(x => x.OnLocalPlayerStartJoinIntent(device));
+                    groupLaunchPartyListeners.ForEach(x => x.OnDisplayJoinVisuals(true, slotIndex));
                 }
             }
         }
@@ -288,10 +288,10 @@ namespace Meldator.GroupLaunchParty
 
             if (ifLocalTriggerFeedback && playerJoinIntent.isLocalPlayer)
             {
-                groupLaunchPartyListener.ForEach(x => x.OnLocalPlayerCancelJoinIntent(playerJoinIntent.joinIntentDevice));
+                groupLaunchPartyListeners.ForEach(x => x.OnLocalPlayerCancelJoinIntent(playerJoinIntent.joinIntentDevice));
             }
             
-            groupLaunchPartyListener.ForEach(x => x.OnDisplayJoinVisuals(false, slotIndex));
+            groupLaunchPartyListeners.ForEach(x => x.OnDisplayJoinVisuals(false, slotIndex));
 
             playerJoinIntents[slotIndex] = PlayerJoinIntent.INVALID;
         }
@@ -331,7 +331,7 @@ namespace Meldator.GroupLaunchParty
 
             // The local player is refused if the party leader has blocked them, before any slot
             // checks run.
-            if (localPlayer && playerBlockedByPlayer.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber)))
+            if (localPlayer && blockManager.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber)))
             {
                 Debug.Log("[GroupLaunchTableParty] TryAddPlayerToParty failed. Local player tried to join but they are blocked by leader");
                 // The join gate and the leader's gate are checked separately because each client
@@ -342,7 +342,7 @@ namespace Meldator.GroupLaunchParty
 
             // When the local client is the leader, a joiner the leader has blocked is refused,
             // even if the slot is free.
-            if (IsPartyLeaderLocalPlayer && playerBlockedByPlayer.HasLocalPlayerBlockedPlayer(playerManager.GetPlayerId(playerActorNumber)))
+            if (IsPartyLeaderLocalPlayer && blockManager.HasLocalPlayerBlockedPlayer(playerManager.GetPlayerId(playerActorNumber)))
             {
                 Debug.Log("[GroupLaunchTableParty] TryAddPlayerToParty failed. Local player is blocking the joining player");
                 return false;
@@ -462,21 +462,20 @@ namespace Meldator.GroupLaunchParty
                     // so they give the same result on every pass. The reason is that
                     // canLocalPlayerJoinSlot answers whether this client may take the slot.
                     bool isKicked = kickedPlayers.Contains(localPlayerActorNumber);
-                    bool isBlocked = playerBlockedByPlayer.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber));
+                    bool isBlocked = blockManager.IsLocalPlayerBlockedByPlayer(playerManager.GetPlayerId(partyLeaderActorNumber));
                     bool isWithinSizeLimit = i < partyMaxSize;
                     bool canLocalPlayerJoinSlot = isSlotEmpty && !isKicked && !isBlocked && isWithinSizeLimit;
 
-                    var slot = i;
-                    groupLaunchPartyListener.ForEach(x => x.OnPartySlotChanged(slot, isSlotEmpty, canLocalPlayerJoinSlot, playerActorNumber, partyLeaderActorNumber));
+                    groupLaunchPartyListeners.ForEach(x => x.OnPartySlotChanged(i, isSlotEmpty, canLocalPlayerJoinSlot, playerActorNumber, partyLeaderActorNumber));
 
                     // Removing players from joining other slot (double checking in case we missed events)
                     if (!isSlotEmpty)
                     {
-                        for (int jointIntentSlot = 0; jointIntentSlot < playerJoinIntents.Length; jointIntentSlot++)
+                        for (int joinIntentSlot = 0; joinIntentSlot < playerJoinIntents.Length; joinIntentSlot++)
                         {
-                            if (playerJoinIntents[jointIntentSlot].playerActorNumber == playerActorNumber)
+                            if (playerJoinIntents[joinIntentSlot].playerActorNumber == playerActorNumber)
                             {
-                                RemoveSlotJoinIntent(jointIntentSlot, false);
+                                RemoveSlotJoinIntent(joinIntentSlot, false);
                             }
                         }
                     }
@@ -494,21 +493,21 @@ namespace Meldator.GroupLaunchParty
                 }
 
                 // Making sure we dont have any join intent of the local player as they are now in the party
-                for (int jointIntentSlot = 0, length = playerJoinIntents.Length; jointIntentSlot < length; jointIntentSlot++)
+                for (int joinIntentSlot = 0, length = playerJoinIntents.Length; joinIntentSlot < length; joinIntentSlot++)
                 {
-                    if (playerJoinIntents[jointIntentSlot].isLocalPlayer && playersInParty[jointIntentSlot] != NO_PLAYER)
+                    if (playerJoinIntents[joinIntentSlot].isLocalPlayer && playersInParty[joinIntentSlot] != NO_PLAYER)
                     {
-                        RemoveSlotJoinIntent(jointIntentSlot); 
+                        RemoveSlotJoinIntent(joinIntentSlot); 
                     }
                 }
 
-                groupLaunchPartyListener.ForEach(x => x.OnPartyStateUpdated(isLocalPlayerInParty, IsPartyLeaderLocalPlayer, newPartySize));
+                groupLaunchPartyListeners.ForEach(x => x.OnPartyStateUpdated(isLocalPlayerInParty, IsPartyLeaderLocalPlayer, newPartySize));
             }
             else
             {
                 for (int i = 0; i < playersInParty.Length; i++)
                 {
-                    groupLaunchPartyListener.ForEach(x => x.OnPartySlotChanged(i, isSlotEmpty: true, false, NO_PLAYER, NO_PLAYER));
+                    groupLaunchPartyListeners.ForEach(x => x.OnPartySlotChanged(i, isSlotEmpty: true, false, NO_PLAYER, NO_PLAYER));
                 }
             }
         }
@@ -592,7 +591,7 @@ namespace Meldator.GroupLaunchParty
         {
             // Duplicates are not filtered, so adding the same listener twice delivers every event
             // twice.
-            groupLaunchPartyListener.Add(listener);
+            groupLaunchPartyListeners.Add(listener);
         }
         #endregion Listener Enrollment
     }
