@@ -294,7 +294,7 @@ namespace Meldator.GroupLaunchParty
                     party.RemovePlayerJoinIntents(playerActorNumberToRemove);
 
                     // Don't Remove Party Leader
-                    if (!(party.IsPlayerPartyLeader(playerActorNumberToRemove)))
+                    if (!party.IsPlayerPartyLeader(playerActorNumberToRemove))
                     {
                         party.TryRemovePlayerFromParty(playerActorNumberToRemove);
 
@@ -368,7 +368,7 @@ namespace Meldator.GroupLaunchParty
                 GroupLaunchState oldState = state;
                 int oldGameLevelId = selectedGameLevelId;
                 bool oldPublicGame = publicGame;
-                state = (GroupLaunchState)((int)stream.ReceiveNext());
+                state = (GroupLaunchState)(int)stream.ReceiveNext();
                 serverTimeStampAtStart = (int)stream.ReceiveNext();
                 selectedGameLevelId = (int)stream.ReceiveNext();
                 publicGame = (bool)stream.ReceiveNext();

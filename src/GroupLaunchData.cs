@@ -10,7 +10,7 @@ namespace Meldator.GroupLaunchParty
         IDataLifecycle
     {
         public bool forceGroupIdNumeric = default;
-        [HeaderAttribute("References")]
+        [Header("References")]
         public PhotonView photonView;
         public PhotonObservableProxy observableProxy;
         public Transform triggerTransform;
